@@ -1,0 +1,10 @@
+using System;
+
+namespace CertificateHelper.Interfaces;
+
+public interface ILogger
+{
+    void Log(LogType type, string message);
+
+    void LogException(Exception ex, int externalStackLevel, string message);
+} // ILogger

@@ -1,0 +1,8 @@
+namespace CertificateHelper;
+
+public enum LogType
+{
+    INFO,
+    ERROR,
+    FILE
+} // LogType
