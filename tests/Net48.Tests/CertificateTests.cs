@@ -1,6 +1,11 @@
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
 using CertificateHelper;
+using CertificateHelper.RemoteTrust;
 using Microsoft.Win32;
 using Xunit;
 
@@ -53,6 +58,53 @@ namespace Net48.Tests
 
             Assert.Equal("secret text", cryptoHelper.DecryptString(encrypted.Result).Result);
             Assert.False(cryptoHelper.DecryptString("bm90IGVuY3J5cHRlZA==").Succeeded);
+        }
+
+        [Fact]
+        public async Task RemoteTestTrustsTheCertificateOfATlsServer()
+        {
+            _ = MonoRegistry.ForThisProcess;
+            var manager = new MachineCertificateManager(new CryptoHelper(_logger), _logger);
+            var serverCertificate = manager.ResetCertificate(false).Result.X509Certificate;
+            using (var root = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            {
+                root.Open(OpenFlags.ReadWrite);
+                root.Remove(serverCertificate);
+            }
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = Task.Run(async () =>
+            {
+                using (var client = await listener.AcceptTcpClientAsync())
+                using (var stream = new SslStream(client.GetStream()))
+                {
+                    await stream.AuthenticateAsServerAsync(serverCertificate);
+                }
+            });
+
+            var result = await new RemoteCertificateTest(manager, _logger)
+                .Test<DefaultWindowOwner>("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, null);
+            await server;
+            listener.Stop();
+
+            Assert.True(result.Succeeded, result.Error);
+            Assert.Contains(serverCertificate.Thumbprint, Thumbprints(StoreName.Root));
+        }
+
+        [Fact]
+        public async Task RemoteTestFailsWhereNothingListens()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var manager = new MachineCertificateManager(new CryptoHelper(_logger), _logger);
+
+            var result = await new RemoteCertificateTest(manager, _logger).Test<DefaultWindowOwner>("127.0.0.1", port, null);
+
+            Assert.False(result.Succeeded);
+            Assert.NotEmpty(result.Error);
         }
 
         internal static string[] Thumbprints(StoreName storeName)

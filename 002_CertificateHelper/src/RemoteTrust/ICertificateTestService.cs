@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace CertificateHelper.RemoteTrust;
+
+public interface ICertificateTestService
+{
+    Task Test();
+
+    Task TestTorbeTixScu();
+} // ICertificateTestService
