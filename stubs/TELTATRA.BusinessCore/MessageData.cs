@@ -1,6 +1,8 @@
 // Stand-in for TELTATRA.BusinessCore's message data: the results and module information that
 // travel between NavigationHelper and the navigation service.
 
+using System;
+using System.Collections;
 using System.Runtime.Serialization;
 
 namespace TELTATRA.BusinessCore.MessageData
@@ -34,6 +36,21 @@ namespace TELTATRA.BusinessCore.MessageData
         }
 
         [DataMember(Order = 3)] public T Result { get; set; }
+
+        /// <summary>
+        /// Protocol buffers send an empty collection as nothing at all, so this flag tells the
+        /// receiver that the result was an empty collection rather than none.
+        /// </summary>
+        [DataMember(Order = 4)]
+        private bool IsResultEmpty
+        {
+            get => Result is ICollection { Count: 0 };
+            set
+            {
+                if (value)
+                    Result = Activator.CreateInstance<T>();
+            }
+        }
     }
 
     [DataContract]

@@ -14,16 +14,18 @@ namespace Net10.Tests
 
         private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 
-        [Fact]
-        public void WritesEveryModuleOfTheNavigationServiceToNetworkMap()
+        [Theory]
+        [InlineData("""
+            [
+              { "MachineName": "NAV01", "Type": "Navigation", "Port": 4020, "System": "Plant" },
+              { "MachineName": "IO02", "Type": "Io", "Port": 4030, "System": "Plant" }
+            ]
+            """, "NAV01|Navigation|Plant,IO02|Io|Plant,")]
+        [InlineData("[]", "")]
+        public void WritesEveryModuleOfTheNavigationServiceToNetworkMap(string modulesJson, string networkMap)
         {
             var modules = Path.Combine(_temp, "modules.json");
-            File.WriteAllText(modules, """
-                [
-                  { "MachineName": "NAV01", "Type": "Navigation", "Port": 4020, "System": "Plant" },
-                  { "MachineName": "IO02", "Type": "Io", "Port": 4030, "System": "Plant" }
-                ]
-                """);
+            File.WriteAllText(modules, modulesJson);
             var port = FreePort();
             using var service = Start(Built("stubs/NavigationService", "NavigationService"), modules, "--urls", $"http://127.0.0.1:{port}");
             try
@@ -31,7 +33,7 @@ namespace Net10.Tests
                 WaitForListener(port);
 
                 Assert.Equal(0, RunNavigationHelper("127.0.0.1", port.ToString()));
-                Assert.Equal("NAV01|Navigation|Plant,IO02|Io|Plant,", File.ReadAllText(NetworkMap()));
+                Assert.Equal(networkMap, File.ReadAllText(NetworkMap()));
             }
             finally
             {
