@@ -113,7 +113,7 @@ namespace _60
 
                 if (File.Exists(Dotnet86Path))
                 {
-                    var process = new Process
+                    using var process = new Process
                     {
                         StartInfo =
                         {
@@ -184,7 +184,7 @@ namespace _60
 
                 if (File.Exists(Dotnet64Path))
                 {
-                    var process = new Process
+                    using var process = new Process
                     {
                         StartInfo =
                         {

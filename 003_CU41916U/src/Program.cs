@@ -153,7 +153,7 @@ namespace CU41916U
                     // The returned name is compared with the unescaped name the caller passed in.
                     if ( objManagementObject["Name"].ToString() == programName )
                     {
-                        if ( !(bool)objManagementObject.InvokeMethod("Uninstall", null) )
+                        if ( (uint)objManagementObject.InvokeMethod("Uninstall", null) == 0 )
                         {
                             return;
                         }

@@ -84,7 +84,7 @@ namespace OW5218U
                 {
                     if (mo["Name"].ToString() == programName)
                     {
-                        if (!(bool)mo.InvokeMethod("Uninstall", null))
+                        if ((uint)mo.InvokeMethod("Uninstall", null) == 0)
                             return;
                         throw new Exception("Unable to uninstall a targeted component of TELTATRA");
                     }

@@ -75,7 +75,7 @@ namespace OW5218U
                 try {
                     // Only an object whose Name equals programName exactly is uninstalled.
                     if (oManagementObject["Name"].ToString() == programName) {
-                        if (!(bool)oManagementObject.InvokeMethod("Uninstall", null)) {
+                        if ((uint)oManagementObject.InvokeMethod("Uninstall", null) == 0) {
                             break;
                         } else {
                             throw new Exception("Unable to uninstall a targeted component of TELTATRA");

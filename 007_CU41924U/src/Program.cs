@@ -101,8 +101,8 @@ namespace CU41924U
                     // match is uninstalled.
                     if (process["Name"].ToString() == programName)
                     {
-                        var returnValue = (bool)process.InvokeMethod("Uninstall", null);
-                        if (!returnValue)
+                        var returnValue = (uint)process.InvokeMethod("Uninstall", null);
+                        if (returnValue == 0)
                         {
                             return;
                         }

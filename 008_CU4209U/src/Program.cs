@@ -91,7 +91,7 @@ internal class Program
             {
                 if (managementObject["Name"].ToString() == programName)
                 {
-                    if (!(bool)managementObject.InvokeMethod("Uninstall", null))
+                    if ((uint)managementObject.InvokeMethod("Uninstall", null) == 0)
                     {
                         return;
                     }

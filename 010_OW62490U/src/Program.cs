@@ -79,7 +79,7 @@ namespace OW62490U
                 {
                     if (process["Name"].ToString() == programName)
                     {
-                        if ((process.InvokeMethod("Uninstall", null)) is bool ret && !ret) return;
+                        if ((process.InvokeMethod("Uninstall", null)) is uint ret && ret == 0) return;
 
                         throw new Exception("Unable to uninstall a targeted component of TELTATRA");
 

@@ -123,10 +123,10 @@ namespace SCU62480U
                 {
                     if (mo["Name"].ToString() == programName)
                     {
-                        // The object is cast straight to bool, so a zero uninstall result lands in
+                        // The uint result is compared with 0, so a zero uninstall result lands in
                         // the early return and any other value goes to the throw, which the catch
                         // below also turns into a return.
-                        if (false == (bool)mo.InvokeMethod("Uninstall", null))
+                        if (0 == (uint)mo.InvokeMethod("Uninstall", null))
                         {
                             return;
                         }

@@ -83,7 +83,7 @@ namespace WW624110
                     // uninstalled.
                     if (software["Name"].ToString() == programName)
                     {
-                        if ((bool)software.InvokeMethod("Uninstall", null))
+                        if ((uint)software.InvokeMethod("Uninstall", null) == 0)
                             break;
                         else
                             throw new Exception("Unable to uninstall a targeted component of TELTATRA");
@@ -91,7 +91,7 @@ namespace WW624110
                 }
                 catch
                 {
-                    // Any failure, including a false result from Uninstall, ends the search
+                    // Any failure, including a nonzero result from Uninstall, ends the search
                     // quietly; the caller only learns of it from the poll.
                     return;
                 }

@@ -96,7 +96,7 @@ namespace WW624170
 
                         try
                         {
-                            if ((bool)(uninstallResult) != true)
+                            if ((uint)(uninstallResult) == 0)
                             {
                                 return;
                             }

@@ -100,8 +100,8 @@ namespace WW625131
                     // Only an exact name match is uninstalled.
                     if (mo["Name"].ToString() == programName)
                     {
-                        bool test = (bool)mo.InvokeMethod("Uninstall", null);
-                        if (test == false) { return; }
+                        uint test = (uint)mo.InvokeMethod("Uninstall", null);
+                        if (test == 0) { return; }
                         throw new Exception("Unable to uninstall a targeted component of TELTATRA");
                     }
                 }

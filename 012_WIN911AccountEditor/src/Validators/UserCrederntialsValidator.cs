@@ -372,7 +372,7 @@ namespace WIN_911_Account_Editor.Validators
 
         /// <summary>
         /// Lists the members of the local Administrators group through the WinNT provider and
-        /// compares each name with the user part of the entry.
+        /// compares the name of each member of the entry's domain with the user part of the entry.
         /// </summary>
         public static bool ValidateUserAdmin5(string username, int nameLength)
         {
@@ -380,8 +380,9 @@ namespace WIN_911_Account_Editor.Validators
             {
                 username = username.Substring(0, nameLength);
                 // With no back-slash, IndexOf returns -1 and the whole string is kept; "dom\bob"
-                // becomes "bob".
+                // becomes "bob" and its domain "dom" (empty with no back-slash).
                 string userNameNoDomain = username.Substring(username.IndexOf('\\') + 1);
+                string userDomain = username.Substring(0, Math.Max(username.IndexOf('\\'), 0));
 
                 DirectoryEntry localDirectory = new DirectoryEntry("WinNT://" + Environment.MachineName);
                 // The group is found by the name "administrators", so this check depends on that
@@ -394,11 +395,15 @@ namespace WIN_911_Account_Editor.Validators
                 foreach (object groupMember in (System.Collections.IEnumerable)members)
                 {
                     DirectoryEntry member = new DirectoryEntry(groupMember);
-                    users.Add(member.Name);
+                    // A member's WinNT path ends in "<domain or machine>/<name>"; only members of
+                    // the entry's domain are listed.
+                    string[] memberPath = member.Path.Split('/');
+                    if (string.Equals(memberPath[memberPath.Length - 2], userDomain, StringComparison.OrdinalIgnoreCase))
+                        users.Add(member.Name);
                 }
 
-                // Comparison is ordinal and case-sensitive, and the domain is ignored, so
-                // "dom\bob" matches a local "bob".
+                // The name's comparison is ordinal and case-sensitive; the domain's ignores case,
+                // so "dom\bob" matches "DOM\bob" but not a local "bob".
                 if (!users.Contains(userNameNoDomain))
                 {
                     Logger.Log(LogType.FILE, "'User Name' entered failed Admin Level5 check");
