@@ -16,26 +16,26 @@ namespace OW5218U
         static void Main(string[] args)
         {
 
-            DetectOW52122();
+            DetectOW5218();
             if (_Status == true)
             {
                 // Running instances are closed and awaited before the uninstall starts.
                 KillProcess(_szProcessName);
-                RemoveOW52122();
+                RemoveOW5218();
                 return;
             }
             // Reached only when no installation was detected.
             Console.Beep(1000, 500);
         }
 
-        private static void DetectOW52122()
+        private static void DetectOW5218()
         {
             // Reads the 32-bit uninstall view under Wow6432Node. A missing key yields null and a
             // missing value yields "", so neither matches.
-            String regKeyName = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{9912DD71-05E6-47E9-AB3D-FEA34D5B8BA8}", "DisplayName", "") as string;
+            String displayName = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{9912DD71-05E6-47E9-AB3D-FEA34D5B8BA8}", "DisplayName", "") as string;
 
             // Only an exact, case-sensitive DisplayName match counts as installed.
-            _Status = (regKeyName == "TELTATRA Operator Workspace");
+            _Status = (displayName == "TELTATRA Operator Workspace");
             if (_Status == true)
                 _szDisplayName = "TELTATRA Operator Workspace";
             else
@@ -44,8 +44,8 @@ namespace OW5218U
 
         public static void KillProcess(string name)
         {
-            Process[] proceses = Process.GetProcessesByName(name);
-            foreach (Process p in proceses)
+            Process[] processes = Process.GetProcessesByName(name);
+            foreach (Process p in processes)
             {
                 p.Kill();
                 p.WaitForExit();
@@ -53,7 +53,7 @@ namespace OW5218U
             }
         }
 
-        public static void RemoveOW52122()
+        public static void RemoveOW5218()
         {
             if (_Status == true)
             {
@@ -63,7 +63,7 @@ namespace OW5218U
                 // capped near 26.4 s; it ends early once the uninstall entry disappears.
                 for (int i = 0; _Status == true && i < 24; i++)
                 {
-                    DetectOW52122();
+                    DetectOW5218();
                     Thread.Sleep(1100);
                     if (_Status == false)
                         i = 24;
