@@ -93,15 +93,15 @@ namespace CU41924U
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(
             string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", escapedName)); 
 
-            foreach (ManagementObject process in searcher.Get())
+            foreach (ManagementObject product in searcher.Get())
             {
                 try
                 {
                     // The returned Name is compared with the unescaped name, so only an exact
                     // match is uninstalled.
-                    if (process["Name"].ToString() == programName)
+                    if (product["Name"].ToString() == programName)
                     {
-                        var returnValue = (uint)process.InvokeMethod("Uninstall", null);
+                        var returnValue = (uint)product.InvokeMethod("Uninstall", null);
                         if (returnValue == 0)
                         {
                             return;

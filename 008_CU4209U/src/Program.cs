@@ -62,10 +62,10 @@ internal class Program
         if (_Status)
         {
             InvokeUninstallProgram(_szDisplayName);
-            int num = 0;
+            int i = 0;
             // Polls at most 24 times, sleeping 1100 ms after each check, so the wait tops out near
             // 24 × 1.1 s = 26.4 s.
-            while (_Status && num < 24)
+            while (_Status && i < 24)
             {
                 DetectCU4209();
                 Thread.Sleep(1100);
@@ -73,9 +73,9 @@ internal class Program
                 {
                     // Forces the counter past the limit so the loop ends as soon as the entry is
                     // gone.
-                    num = 24;
+                    i = 24;
                 }
-                num++;
+                i++;
             }
         }
     }

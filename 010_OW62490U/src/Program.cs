@@ -71,15 +71,15 @@ namespace OW62490U
             // Backslashes and single quotes are escaped so the name stays inside the quoted WQL
             // string literal.
             string escapedName = (programName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
-            System.Management.ManagementObjectSearcher seacher = 
+            System.Management.ManagementObjectSearcher searcher = 
                 new System.Management.ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", escapedName));
-            foreach (System.Management.ManagementObject process in seacher.Get())
+            foreach (System.Management.ManagementObject product in searcher.Get())
             {
                 try
                 {
-                    if (process["Name"].ToString() == programName)
+                    if (product["Name"].ToString() == programName)
                     {
-                        if ((process.InvokeMethod("Uninstall", null)) is uint ret && ret == 0) return;
+                        if ((product.InvokeMethod("Uninstall", null)) is uint ret && ret == 0) return;
 
                         throw new Exception("Unable to uninstall a targeted component of TELTATRA");
 
