@@ -101,8 +101,7 @@ namespace CU41924U
                     // match is uninstalled.
                     if (product["Name"].ToString() == programName)
                     {
-                        var returnValue = (uint)product.InvokeMethod("Uninstall", null);
-                        if (returnValue == 0)
+                        if ((uint)product.InvokeMethod("Uninstall", null) == 0)
                         {
                             return;
                         }

@@ -79,7 +79,7 @@ namespace OW62490U
                 {
                     if (product["Name"].ToString() == programName)
                     {
-                        if ((product.InvokeMethod("Uninstall", null)) is uint ret && ret == 0) return;
+                        if (product.InvokeMethod("Uninstall", null) is uint ret && ret == 0) return;
 
                         throw new Exception("Unable to uninstall a targeted component of TELTATRA");
 

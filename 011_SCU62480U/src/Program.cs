@@ -21,7 +21,7 @@ namespace SCU62480U
 
             if (_Status == true)
             {
-                Program.KillProcess(_szRuntimeProcessName);
+                KillProcess(_szRuntimeProcessName);
                 RemoveSCU62480();
                 SetLocalSystem("FALSE");
 
@@ -131,7 +131,7 @@ namespace SCU62480U
                             return;
                         }
 
-                        throw new Exception($"Unable to uninstall a targeted component of TELTATRA");
+                        throw new Exception("Unable to uninstall a targeted component of TELTATRA");
                     }
                 }
                 catch

@@ -96,7 +96,7 @@ namespace WW624170
 
                         try
                         {
-                            if ((uint)(uninstallResult) == 0)
+                            if ((uint)uninstallResult == 0)
                             {
                                 return;
                             }

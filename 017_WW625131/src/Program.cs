@@ -33,11 +33,9 @@ namespace WW625131
         /// </summary>
         static void DetectWW625131()
         {
-            Object value = "";
-
             // GetValue returns null when the key is missing and "" when the value is missing, so
             // either case leaves the status false.
-            value = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{C04AEB96-2113-47C1-B0A3-FE51507E1478}", "DisplayVersion", "");
+            Object value = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{C04AEB96-2113-47C1-B0A3-FE51507E1478}", "DisplayVersion", "");
 
             // A non-string registry value also becomes null here and counts as not installed.
             string szDisplayVersion = value as string;
@@ -100,8 +98,7 @@ namespace WW625131
                     // Only an exact name match is uninstalled.
                     if (mo["Name"].ToString() == programName)
                     {
-                        uint test = (uint)mo.InvokeMethod("Uninstall", null);
-                        if (test == 0) { return; }
+                        if ((uint)mo.InvokeMethod("Uninstall", null) == 0) { return; }
                         throw new Exception("Unable to uninstall a targeted component of TELTATRA");
                     }
                 }
