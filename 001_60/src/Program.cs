@@ -24,7 +24,7 @@ namespace _60
             // where the installer reads them.
             var key = @"SOFTWARE\WOW6432Node\Classes\CLSID\{28348216-4658-427C-AD63-EBADD20F1ED2}";
 
-            RegistryKey regSlot = null;
+            RegistryKey regKey = null;
             RegistryKey regParent = null;
             try
             {
@@ -36,15 +36,15 @@ namespace _60
                                     {
                     // Opened writable first; it is created only when absent, so existing values
                     // are kept.
-                    regSlot = Registry.LocalMachine.OpenSubKey(key, true);
+                    regKey = Registry.LocalMachine.OpenSubKey(key, true);
 
-                    if (regSlot == null)
+                    if (regKey == null)
                     {
                         Logger.WriteLogEntry("Attempt to create non-existing TELTATRA primary key");
-                        regSlot = Registry.LocalMachine.CreateSubKey(key);
+                        regKey = Registry.LocalMachine.CreateSubKey(key);
                     }
 
-                    if (regSlot != null)
+                    if (regKey != null)
                     {
                         // The 4.8 result only sets its own flag and is logged; .NET 6 detection
                         // runs either way.
@@ -53,7 +53,7 @@ namespace _60
                             Logger.WriteLogEntry("No .Net 4.8 Framework detected - checking .Net 6.0");
                         }
                        
-                        var exitCode = DotNetInstallFinder.Detect60(regSlot);
+                        var exitCode = DotNetInstallFinder.Detect60(regKey);
 
                         Logger.WriteLogEntry("60.exe Session Shutting Down");
                         // Environment.Exit still runs the finally block below, so both keys are
@@ -83,7 +83,7 @@ namespace _60
             finally
             {
                 regParent?.Close();
-                regSlot?.Close();
+                regKey?.Close();
             }
 
             

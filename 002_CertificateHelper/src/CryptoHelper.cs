@@ -21,11 +21,11 @@ public class CryptoHelper : ICryptoHelper
         {
             // This entropy must match the bytes used in EncryptString exactly, or Unprotect fails
             // for every stored value.
-            var res = Encoding.Unicode.GetBytes("TELTATRA Software Distinctifier");
+            var salt = Encoding.Unicode.GetBytes("TELTATRA Software Distinctifier");
 
             // Input must be Base64 produced by EncryptString with the same scope; bad Base64 or
             // another scope lands in the catch.
-            var decryptedData = ProtectedData.Unprotect(Convert.FromBase64String(encryptedData), res,
+            var decryptedData = ProtectedData.Unprotect(Convert.FromBase64String(encryptedData), salt,
                 dataProtectionScope);
             return new GenericResult<string>(Encoding.Unicode.GetString(decryptedData));
         }

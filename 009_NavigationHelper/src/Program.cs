@@ -110,7 +110,7 @@ namespace NavigationHelper
         {
             _serviceHost = Host.CreateDefaultBuilder()
                 .ConfigureAppConfiguration(app => { app.AddJsonFile(AppSettings.AppSettingsFileName); })
-                .ConfigureServices(((context, services) => ConfigureServices(context.Configuration, services))).Build();
+                .ConfigureServices((context, services) => ConfigureServices(context.Configuration, services)).Build();
 
             // The logger is initialised from the built host's settings before the host starts, so
             // start-up failures can be logged.
@@ -156,9 +156,7 @@ namespace NavigationHelper
                 moduleBuilder.Append($"{module.MachineName}|{module.Type}|{module.System},");
             }
 
-            var updateModulesInformation = moduleBuilder.ToString();
-
-            return TrySetWin911RegistryValue(NetworkMapKey, updateModulesInformation);
+            return TrySetWin911RegistryValue(NetworkMapKey, moduleBuilder.ToString());
         }
 
         /// <summary>
